@@ -56,7 +56,7 @@ public sealed class CatchSession
 
         // With the minigame off there is no core. Start then lands the fish at once, with no
         // perfect bonus and no stamina drain.
-        _core = ModConfig.MinigameEnabled.Value ? new MinigameCore(_skill, new SystemRng(), difficulty) : null;
+        _core = ModConfig.MinigameEnabled.Value ? new MinigameCore(_skill * ModConfig.SkillEase.Value, new SystemRng(), difficulty) : null;
 
         Sprite icon = _drop != null ? _drop.m_itemData.GetIcon() : null;
 

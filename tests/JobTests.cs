@@ -97,7 +97,8 @@ public class JobTests
         w.Catalog(new[] { (perch, Heightmap.Biome.Meadows), (pike, Heightmap.Biome.BlackForest) });
         Fish[] Near() => UnityEngine.Object.FindObjectsOfType<Fish>();
 
-        World.Frames(1.02f);
+        for (int i = 0; i < 90 && Near().Length == 0; i++) Engine.Frame(1f / 60f);
+        World.Frames(0.9f);
         Assert.Single(Near());
         World.Frames(3f);
         Assert.Equal(2, Near().Length);

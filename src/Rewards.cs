@@ -95,22 +95,23 @@ public static class Rewards
     private static string DropTreasure(Player player)
     {
         List<Loot> table = ParseLoot(ModConfig.TreasureLoot.Value);
+        if (table.Count == 0)
+        {
+            return null;
+        }
+
         float total = 0f;
         foreach (Loot l in table)
         {
             total += l.Weight;
         }
-        if (total <= 0f)
-        {
-            return null;
-        }
-
+        // The last entry answers a roll that float error puts past the end.
         float roll = Random.Range(0f, total);
-        Loot pick = table.FindLast(l => l.Weight > 0f);
+        Loot pick = table[table.Count - 1];
         foreach (Loot l in table)
         {
             roll -= l.Weight;
-            if (l.Weight > 0f && roll <= 0f)
+            if (roll <= 0f)
             {
                 pick = l;
                 break;
@@ -137,20 +138,20 @@ public static class Rewards
         return amount + " " + pick.Prefab;
     }
 
-    // Entries read Prefab:min:max:weight; one that does not parse is skipped, and a weight of 0 or
-    // less never drops.
+    // Entries read Prefab:min:max:weight; one that does not parse, or whose weight is 0 or less, is
+    // skipped.
     private static List<Loot> ParseLoot(string table)
     {
         List<Loot> result = new List<Loot>();
-        foreach (string entry in (table ?? "").Split(','))
+        foreach (string entry in table.Split(','))
         {
             string[] p = entry.Trim().Split(':');
             int min, max;
             float weight;
             if (p.Length == 4 && p[0].Length > 0 && int.TryParse(p[1], out min) && int.TryParse(p[2], out max)
-                && float.TryParse(p[3], NumberStyles.Float, CultureInfo.InvariantCulture, out weight))
+                && float.TryParse(p[3], NumberStyles.Float, CultureInfo.InvariantCulture, out weight) && weight > 0f)
             {
-                result.Add(new Loot { Prefab = p[0], Min = min, Max = max, Weight = Mathf.Max(0f, weight) });
+                result.Add(new Loot { Prefab = p[0], Min = min, Max = max, Weight = weight });
             }
         }
         return result;

@@ -51,7 +51,7 @@ namespace UnityEngine
         static void SendAll(string message)
         {
             foreach (MonoBehaviour b in Live<MonoBehaviour>())
-                if (b != null && b.enabled && b.gameObject.IsLive) Send(b, message);
+                if (b != null && b.gameObject.IsLive) Send(b, message);
         }
 
         // Messages are found by name on the class or its bases, private or not, as Unity does.

@@ -169,12 +169,7 @@ namespace UnityEngine
         public Quaternion rotation = Quaternion.identity;
     }
 
-    public class Behaviour : Component
-    {
-        public bool enabled = true;
-    }
-
-    public class MonoBehaviour : Behaviour
+    public class MonoBehaviour : Component
     {
         internal bool m_awake;
     }

@@ -174,6 +174,45 @@ public class RuleTests
     }
 
     [Fact]
+    public void CatchSession_DifficultyFromTierQualityAndDistance()
+    {
+        using var w = new World();
+        var fish = w.FishPrefab("Fish7", quality: 3, maxQuality: 4);
+        w.Catalog(new[] { (fish, Heightmap.Biome.Plains) });
+        w.Hook(fish);
+        float difficulty = 0.547f + Vector3.Distance(w.Player.transform.position, w.Float.transform.position) / 50f * 0.5f;
+        Assert.Equal(SkillCurve.CentreRadius(0.5f * 0.85f) * (1f - difficulty * 0.4f), ActiveCore().CentreRadius, 1);
+    }
+
+    [Fact]
+    public void CatchSession_StickSteersWhileTheMouseRests()
+    {
+        using var w = new World();
+        w.Hook(w.FishPrefab("Fish1"));
+        World.Frames(1.1f);
+        ZInput.m_leftStick = new Vector2(1f, 0f);
+        World.Frames(2f);
+        Assert.True(ActiveCore().DotX > 100f);
+        ZInput.m_leftStick = default;
+        World.Mouse(-1f);
+        World.Frames(1f);
+        Assert.True(ActiveCore().DotX < -80f);
+    }
+
+    [Fact]
+    public void MinigameHud_CaughtHintAndMarker()
+    {
+        using var w = new World();
+        MinigameHud.Show(new MinigameCore(0f) { Progress = 1f });
+        World.Frames(0.01f);
+        Assert.Equal(new[] { "Catch 100%", "Caught!" }, World.Labels);
+        Assert.Contains(GUI.drawn, d => d.color.Equals(new Color(0.85f, 0.72f, 0.35f, 1f)));
+        MinigameHud.Hide();
+        World.Frames(0.01f);
+        Assert.Empty(GUI.drawn);
+    }
+
+    [Fact]
     public void InputCapture_NestingClampAndReset()
     {
         using var w = new World();

@@ -90,7 +90,7 @@ public class JobTests
     [Fact]
     public void J4_FishComeToYou()
     {
-        using var w = new World("[3 - Fish Nearby]\nTarget Fish Nearby = 2\nSpawn Check Seconds = 1\nSpawn Radius = 6\n");
+        using var w = new World("[2 - Hooking]\nAuto Hook = false\n[3 - Fish Nearby]\nTarget Fish Nearby = 2\nSpawn Check Seconds = 1\nSpawn Radius = 6\n");
         var perch = w.FishPrefab("Fish1");
         perch.GetComponent<Fish>().m_speed = 0f;
         var pike = w.FishPrefab("Fish2");

@@ -276,7 +276,7 @@ public class JobTests
     {
         using var w = new World();
         w.Hook(w.FishPrefab("Fish1"));
-        var core = (MinigameCore)typeof(CatchSession).GetField("_core", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(CatchSession.Active);
+        var core = World.ActiveCore();
         World.Mouse(1f);
         World.Frames(10f);
 

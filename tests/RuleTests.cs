@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -9,9 +8,6 @@ namespace ChillHook.Tests;
 /// <summary>The rules, branches and error paths the jobs rest on.</summary>
 public class RuleTests
 {
-    static MinigameCore ActiveCore() => (MinigameCore)typeof(CatchSession)
-        .GetField("_core", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(CatchSession.Active);
-
     [Fact]
     public void BiomeUnlock_BossKeysAlwaysOnAndNoZoneSystem()
     {
@@ -141,7 +137,7 @@ public class RuleTests
         using var w = new World();
         w.Hook(w.FishPrefab("Fish1"));
         World.Frames(1.1f);
-        ActiveCore().Progress = 0.9999f;
+        World.ActiveCore().Progress = 0.9999f;
         w.Player.m_stamina = 0.0001f;
         World.Frames(0.02f);
         Assert.Equal("The fish got away.", w.Player.m_messages.Last());
@@ -181,7 +177,7 @@ public class RuleTests
         w.Catalog(new[] { (fish, Heightmap.Biome.Plains) });
         w.Hook(fish);
         float difficulty = 0.547f + Vector3.Distance(w.Player.transform.position, w.Float.transform.position) / 50f * 0.5f;
-        Assert.Equal(SkillCurve.CentreRadius(0.5f * 0.85f) * (1f - difficulty * 0.4f), ActiveCore().CentreRadius, 1);
+        Assert.Equal(SkillCurve.CentreRadius(0.5f * 0.85f) * (1f - difficulty * 0.4f), World.ActiveCore().CentreRadius, 1);
     }
 
     [Fact]
@@ -192,11 +188,11 @@ public class RuleTests
         World.Frames(1.1f);
         ZInput.m_leftStick = new Vector2(1f, 0f);
         World.Frames(2f);
-        Assert.True(ActiveCore().DotX > 100f);
+        Assert.True(World.ActiveCore().DotX > 100f);
         ZInput.m_leftStick = default;
         World.Mouse(-1f);
         World.Frames(1f);
-        Assert.True(ActiveCore().DotX < -80f);
+        Assert.True(World.ActiveCore().DotX < -80f);
     }
 
     [Fact]

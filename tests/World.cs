@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -110,6 +111,10 @@ public sealed class World : IDisposable
     /// <summary>The cursor held at this share of the way from the screen's centre to its right edge.</summary>
     public static void Mouse(float toEdge) =>
         Input.mousePosition = new Vector3(Screen.width * (0.5f + toEdge / 2f), Screen.height / 2f, 0f);
+
+    /// <summary>The fight's core, which the session keeps to itself.</summary>
+    public static MinigameCore ActiveCore() => (MinigameCore)typeof(CatchSession)
+        .GetField("_core", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(CatchSession.Active);
 
     public float Xp => Player.m_skills.m_raised.GetValueOrDefault(Skills.SkillType.Fishing);
 

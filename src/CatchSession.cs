@@ -12,6 +12,9 @@ public sealed class CatchSession
 
     public static CatchSession Active { get; private set; }
 
+    /// <summary>The float this catch runs on.</summary>
+    public FishingFloat Float => _float;
+
     private readonly FishingFloat _float;
     private readonly Fish _fish;
     private readonly Player _player;

@@ -117,12 +117,18 @@ internal static class Patch_DriveFight
     }
 }
 
-/// <summary>Safety net: a float that goes away mid-fight takes its session with it.</summary>
+/// <summary>
+/// Safety net: the fight's own float going away mid-fight takes its session with it; other floats,
+/// such as other players', leave it running.
+/// </summary>
 [HarmonyPatch(typeof(FishingFloat), "OnDestroy")]
 internal static class Patch_FloatDestroyed
 {
     [HarmonyPostfix]
-    static void Postfix(FishingFloat __instance) => CatchSession.End();
+    static void Postfix(FishingFloat __instance)
+    {
+        if (CatchSession.Active != null && CatchSession.Active.Float == __instance) CatchSession.End();
+    }
 }
 
 /// <summary>

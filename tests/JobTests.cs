@@ -319,6 +319,8 @@ public class JobTests
         w.Player.m_health = 100f;
         w.Float = w.Cast(w.Player);
         w.Hook(w.FishPrefab("Fish2"));
+        UnityEngine.Object.Destroy(w.Cast(null).gameObject);
+        Assert.True(CatchSession.IsFighting);
         UnityEngine.Object.Destroy(w.Float.gameObject);
         Assert.Null(CatchSession.Active);
         Assert.False(InputCapture.IsBlocked);

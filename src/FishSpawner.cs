@@ -14,6 +14,12 @@ public static class FishSpawner
     /// </summary>
     private static readonly Dictionary<Fish, float> Spawned = new Dictionary<Fish, float>();
 
+    /// <summary>
+    /// How long a spawned fish may stay away from every active float before it is despawned. Longer
+    /// than the longest Spawn Check Seconds, so a fish near a float is seen there again first.
+    /// </summary>
+    private const float IdleDespawnSeconds = 60f;
+
     private static float _timer;
 
     public static void Tick(float dt)
@@ -86,7 +92,8 @@ public static class FishSpawner
         List<Fish> gone = null;
         foreach (Fish f in Spawned.Keys)
         {
-            if (f == null)
+            // A fish on a line stays however long its fight keeps it from being seen near a float.
+            if (f == null || (Time.time - Spawned[f] > IdleDespawnSeconds && !Hooked(f)))
             {
                 (gone ?? (gone = new List<Fish>())).Add(f);
             }
@@ -100,7 +107,23 @@ public static class FishSpawner
         foreach (Fish f in gone)
         {
             Spawned.Remove(f);
+            if (f != null)
+            {
+                UnityEngine.Object.Destroy(f.gameObject);
+            }
         }
+    }
+
+    private static bool Hooked(Fish f)
+    {
+        foreach (FishingFloat ff in FishingFloat.GetAllInstances())
+        {
+            if (ff != null && ff.GetCatch() == f)
+            {
+                return true;
+            }
+        }
+        return false;
     }
 
     private static void RefreshIdle(List<FishingFloat> floats, float radius)

@@ -102,6 +102,13 @@ public class JobTests
         Assert.Single(Near());
         World.Frames(3f);
         Assert.Equal(2, Near().Length);
+        // Fish left beyond the radius stop counting and, a minute on, are despawned; not one on a line.
+        Fish held = Near()[0];
+        w.Cast(null).m_catch = held;
+        w.Float.transform.position += new Vector3(20f, 0f, 0f);
+        World.Frames(65f);
+        Assert.Equal(3, Near().Length);
+        UnityEngine.Object.Destroy(held.gameObject);
         Assert.All(Near(), f => Assert.Equal("Fish1(Clone)", f.name));
         Assert.All(Near(), f => Assert.InRange(Vector3.Distance(f.transform.position, w.Float.transform.position), 0f, 6f));
 

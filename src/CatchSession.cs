@@ -74,7 +74,7 @@ public sealed class CatchSession
             // Cleanup.
             InputCapture.Acquire();
             MinigameHud.Show(_core, icon);
-            V.FF_Msg(ff, "Get ready!", true);
+            GameReflection.FF_Msg(ff, "Get ready!", true);
         }
     }
 
@@ -91,7 +91,7 @@ public sealed class CatchSession
         }
 
         // Only the client that owns the float resolves its own catch.
-        if (V.FF_Owner(ff) != Player.m_localPlayer)
+        if (GameReflection.FF_Owner(ff) != Player.m_localPlayer)
         {
             return;
         }
@@ -296,7 +296,7 @@ public sealed class CatchSession
         {
             return;
         }
-        V.FF_Msg(_float, text + suffix, true);
+        GameReflection.FF_Msg(_float, text + suffix, true);
     }
 
     private void Cleanup()
@@ -306,8 +306,8 @@ public sealed class CatchSession
 
         if (_float != null)
         {
-            V.FF_Catch(_float, null);
-            ZNetView view = V.FF_NView(_float);
+            GameReflection.FF_Catch(_float, null);
+            ZNetView view = GameReflection.FF_NView(_float);
             if (view != null && view.IsValid())
             {
                 view.Destroy();
@@ -341,7 +341,7 @@ public sealed class CatchSession
 
         if (a._float != null)
         {
-            ZNetView view = V.FF_NView(a._float);
+            ZNetView view = GameReflection.FF_NView(a._float);
             if (view != null && view.IsValid())
             {
                 view.Destroy();

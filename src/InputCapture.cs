@@ -29,7 +29,7 @@ internal static class InputCapture
             Cursor.visible = false;
             if (GameCamera.instance != null)
             {
-                V.GC_Mouse(GameCamera.instance, false);
+                GameReflection.GC_Mouse(GameCamera.instance, false);
             }
         }
     }
@@ -45,7 +45,7 @@ internal static class InputCapture
             Cursor.visible = true;
             if (GameCamera.instance != null)
             {
-                V.GC_Mouse(GameCamera.instance, true);
+                GameReflection.GC_Mouse(GameCamera.instance, true);
             }
         }
     }
@@ -68,7 +68,7 @@ internal static class InputCapture
         {
             if (GameCamera.instance != null)
             {
-                V.GC_Mouse(GameCamera.instance, false);
+                GameReflection.GC_Mouse(GameCamera.instance, false);
             }
             return;
         }
@@ -78,7 +78,7 @@ internal static class InputCapture
             _restorePending = false;
             if (GameCamera.instance != null)
             {
-                V.GC_Mouse(GameCamera.instance, true);
+                GameReflection.GC_Mouse(GameCamera.instance, true);
             }
         }
     }

@@ -43,10 +43,10 @@ internal static class Patch_AutoHook
     static void Postfix(FishingFloat __instance, bool correctBait)
     {
         if (!ModConfig.AutoHook.Value || !correctBait) return;
-        var nv = V.FF_NView(__instance);
+        var nv = GameReflection.FF_NView(__instance);
         // Only the float's owner hooks; every other instance returns here.
         if (nv == null || !nv.IsValid() || !nv.IsOwner()) return;
-        V.FF_Hook(__instance);
+        GameReflection.FF_Hook(__instance);
     }
 }
 
@@ -89,7 +89,7 @@ internal static class Patch_SetCatch
     static void ConsumeBait(FishingFloat ff)
     {
         string bait = ff.GetBait();
-        var player = V.FF_Owner(ff) as Player;
+        var player = GameReflection.FF_Owner(ff) as Player;
         // Empty bait, or an owner that is not a Player, removes nothing.
         if (string.IsNullOrEmpty(bait) || player == null) return;
         player.GetInventory().RemoveItem(bait, 1, -1, true);
@@ -109,7 +109,7 @@ internal static class Patch_DriveFight
         // Outside a fight, or on floats this client doesn't own, the game's FixedUpdate runs
         // unchanged.
         if (!CatchSession.IsFighting) return true;
-        var nv = V.FF_NView(__instance);
+        var nv = GameReflection.FF_NView(__instance);
         if (nv == null || !nv.IsOwner()) return true;
         // The owner's own FixedUpdate is skipped for the whole fight.
         CatchSession.Step(Time.fixedDeltaTime);

@@ -7,7 +7,7 @@ namespace ChillHook;
 /// <summary>
 /// Cached reflection accessors. Resolved once — never per frame.
 /// </summary>
-internal static class V
+internal static class GameReflection
 {
     /// <summary>
     /// Resolved by member name when the class is first touched. A name that does not exist leaves

@@ -150,9 +150,9 @@ public sealed class CatchSession
         else
         {
             Vector2 stick = ZInput.GetJoyLeftStick();
-            // Full deflection moves the target by 140 * sensitivity per second, clamped to the
-            // outer ring.
-            float step = ModConfig.GamepadSensitivity.Value * 140f * dt;
+            // Full deflection moves the target by the outer radius times sensitivity per second,
+            // clamped to the outer ring.
+            float step = ModConfig.GamepadSensitivity.Value * SkillCurve.OuterRadius * dt;
             a._targetX = Mathf.Clamp(a._targetX + stick.x * step, -SkillCurve.OuterRadius, SkillCurve.OuterRadius);
             a._targetY = Mathf.Clamp(a._targetY + stick.y * step, -SkillCurve.OuterRadius, SkillCurve.OuterRadius);
         }
@@ -183,10 +183,10 @@ public sealed class CatchSession
     // How far the cursor sits from the middle of the screen feeds the dot's offset.
     private static void MouseTarget(out float x, out float y)
     {
-        // k maps half the screen width to 140 * sensitivity, so at sensitivity 1 the side edge
-        // reaches the outer radius. The vertical axis uses the same k, so its reach is shorter on
-        // wide screens.
-        float k = (ModConfig.MouseSensitivity.Value * 140f) / (Screen.width * 0.5f);
+        // k maps half the screen width to the outer radius times sensitivity, so at sensitivity 1
+        // the side edge reaches the outer radius. The vertical axis uses the same k, so its reach
+        // is shorter on wide screens.
+        float k = (ModConfig.MouseSensitivity.Value * SkillCurve.OuterRadius) / (Screen.width * 0.5f);
         x = Mathf.Clamp((Input.mousePosition.x - Screen.width * 0.5f) * k, -SkillCurve.OuterRadius, SkillCurve.OuterRadius);
         y = Mathf.Clamp((Input.mousePosition.y - Screen.height * 0.5f) * k, -SkillCurve.OuterRadius, SkillCurve.OuterRadius);
     }

@@ -125,7 +125,7 @@ public sealed class MinigameHud : MonoBehaviour
 
         // Fixed-size layout: the frame sits at the right edge, vertically centred, with the
         // pond centre at the frame's middle width. kStage maps fight units to screen pixels.
-        const float kStage = OuterRadiusPx / 140f;
+        const float kStage = OuterRadiusPx / SkillCurve.OuterRadius;
         // 200 is the pond diameter; with this constant argument the disc is baked once and never
         // re-baked.
         EnsureTextures(200f);

@@ -128,10 +128,10 @@ public static class ModConfig
         // skill above 1 would make DriftSpeed negative.
         return new MinigameTuning
         {
-            CentreRadius = 50f + 66f * skill * ease,
-            DriftSpeed = 100f * (1f - skill * ease),
-            FillRate = 0.13f * (1f + 2f * skill * ease),
-            DrainRate = 0.1f * (1f - 0.9f * skill * ease),
+            CentreRadius = SkillCurve.CentreBase + SkillCurve.CentreSkillBonus * skill * ease,
+            DriftSpeed = SkillCurve.DriftBase * (1f - skill * ease),
+            FillRate = SkillCurve.FillBase * (1f + SkillCurve.FillSkillBonus * skill * ease),
+            DrainRate = SkillCurve.DrainBase * (1f - SkillCurve.DrainSkillReduction * skill * ease),
         };
     }
 

@@ -236,7 +236,6 @@ public sealed class MinigameHud : MonoBehaviour
 
         var tr = sprite.textureRect;                       // source pixel rect of this sprite within the atlas
         float aspect = tr.width / tr.height;
-        float w = size;
         // Width is fixed at size; a 64×32 source rect draws at 36×18 px.
         float h = size / aspect;
 
@@ -250,7 +249,7 @@ public sealed class MinigameHud : MonoBehaviour
         // DrawTextureWithTexCoords expects.
         var uv = new Rect(tr.x / sprite.texture.width, tr.y / sprite.texture.height,
                           tr.width / sprite.texture.width, tr.height / sprite.texture.height);
-        GUI.DrawTextureWithTexCoords(new Rect(cx - w * 0.5f, cy - h * 0.5f, w, h), sprite.texture, uv, true);
+        GUI.DrawTextureWithTexCoords(new Rect(cx - size * 0.5f, cy - h * 0.5f, size, h), sprite.texture, uv, true);
 
         GUIUtility.RotateAroundPivot(-angle, new Vector2(cx, cy));
         GUI.color = prevColor;
